@@ -1,0 +1,22 @@
+using System.ServiceModel;
+using System.Xml;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Opens a sessionful net.tcp channel of contract T to the application server at host valueA, port valueB.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            binding.MaxReceivedMessageSize = int.MaxValue;
+            binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
+            ChannelFactory<T> factory = new ChannelFactory<T>(binding, new EndpointAddress($"net.tcp://{valueA}:{valueB}/{typeof(T).Name}"));
+            Channel = factory.CreateChannel();
+        }
+    }
+}
