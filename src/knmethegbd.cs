@@ -165,19 +165,19 @@ namespace KNmEtHEGBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
 
-            object[] pData;
-            // Anything other than DBNull must already be an object[]. Otherwise the cast throws
-            // and the last handler reports it as a COMException.
-            if (!(Data is System.DBNull))
-                pData = (object[])Data;
-            else
-            {
-                // DBNull becomes a one-element array holding an empty string.
-                pData = new object[1];
-                pData[0] = "";
-            }
+            object[] pData = null;
             try
             {
+                // Anything other than DBNull must already be an object[]. Otherwise the cast throws
+                // and the last handler reports it as a COMException.
+                if (!(Data is System.DBNull))
+                    pData = (object[])Data;
+                else
+                {
+                    // DBNull becomes a one-element array holding an empty string.
+                    pData = new object[1];
+                    pData[0] = "";
+                }
                 return com.AS_DataRequest(ProviderName, pData);
             }
             catch (FaultException e)

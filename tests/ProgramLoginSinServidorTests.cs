@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using KNmEtHEGBD;
 using Xunit;
 
@@ -10,10 +8,7 @@ namespace KNmEtHEGBD.Tests
         [Fact]
         public void ProgramLogin_SinServidor_DevuelveCeroYElErrorDeComunicacion()
         {
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            int puerto = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
+            int puerto = PruebaConServidor.PuertoLibre();
             KNmEtHEG proxy = new KNmEtHEG();
             proxy.Set_Appserver("127.0.0.1", puerto.ToString());
 
