@@ -32,6 +32,15 @@ namespace KNmEtHEGBD.Tests
             return nuevo;
         }
 
+        protected void Guardar(KNmEtHEG cliente, string proveedor, params object[] registros) =>
+            cliente.AS_ApplyUpdates(proveedor, registros, 0, out _, ref ownerData);
+
+        protected object Leer(string proveedor)
+        {
+            object parametros = "";
+            return proxy.AS_GetRecords(proveedor, -1, out _, 0, "", ref parametros, ref ownerData);
+        }
+
         /// <summary>
         /// Stops the server and starts a new one on the same port: every open session is lost.
         /// </summary>

@@ -11,12 +11,6 @@ namespace KNmEtHEGBD.Tests
     {
         private const string Inactividad = "El tiempo de inactividad ha sido superado";
 
-        private object Leer(string proveedor)
-        {
-            object parametros = "";
-            return proxy.AS_GetRecords(proveedor, -1, out _, 0, "", ref parametros, ref ownerData);
-        }
-
         [Fact]
         public void UnaFallaDelServidor_LlegaComoCOMExceptionYLaSesionSigue()
         {
@@ -29,7 +23,7 @@ namespace KNmEtHEGBD.Tests
         [Fact]
         public void LosArgumentos_SeConviertenAlContrato()
         {
-            proxy.AS_ApplyUpdates("CLIENTES", new object[] { new object[] { 1 }, new object[] { 2 } }, 0, out _, ref ownerData);
+            Guardar(proxy, "CLIENTES", new object[] { 1 }, new object[] { 2 });
             foreach (object valor in new object[] { DBNull.Value, "x" })
             {
                 object parametros = valor;
@@ -50,14 +44,14 @@ namespace KNmEtHEGBD.Tests
         public void UnaSesionPerdida_SeRecuperaConElMismoLogin()
         {
             Reiniciar();
-            Conectar().AS_ApplyUpdates("CLIENTES", new object[] { new object[] { 1 }, new object[] { 2 } }, 0, out _, ref ownerData);
+            Guardar(Conectar(), "CLIENTES", new object[] { 1 }, new object[] { 2 });
             Assert.Equal(new object[] { new object[] { 1 }, new object[] { 2 } }, Leer("CLIENTES"));
 
             Reiniciar();
             Assert.Equal(DBNull.Value, proxy.AS_ApplyUpdates("CIUDADES", new object[] { new object[] { 3 }, new object[] { 4 } }, 0, out _, ref ownerData));
 
             Reiniciar();
-            Conectar().AS_ApplyUpdates("PAISES", new object[] { new object[] { 5 }, new object[] { 6 } }, 0, out _, ref ownerData);
+            Guardar(Conectar(), "PAISES", new object[] { 5 }, new object[] { 6 });
             Assert.Equal("PAISES", proxy.AS_GetProviderNames());
 
             Reiniciar();

@@ -10,9 +10,6 @@ namespace KNmEtHEGBD.Tests
     /// </summary>
     public class TrabajosTests : PruebaConServidor
     {
-        private void Guardar(string proveedor, params object[] registros) =>
-            proxy.AS_ApplyUpdates(proveedor, registros, 0, out _, ref ownerData);
-
         [Fact]
         public void ProgramLogin_DevuelveElUsuarioYLaSesion()
         {
@@ -29,8 +26,8 @@ namespace KNmEtHEGBD.Tests
         [Fact]
         public void AS_GetProviderNames_DevuelveLosProveedores()
         {
-            Guardar("CLIENTES", new object[] { 1 }, new object[] { 2 });
-            Guardar("CIUDADES", new object[] { 3 }, new object[] { 4 });
+            Guardar(proxy, "CLIENTES", new object[] { 1 }, new object[] { 2 });
+            Guardar(proxy, "CIUDADES", new object[] { 3 }, new object[] { 4 });
 
             Assert.Equal("CLIENTES,CIUDADES", proxy.AS_GetProviderNames());
         }
@@ -38,7 +35,7 @@ namespace KNmEtHEGBD.Tests
         [Fact]
         public void AS_GetRecords_DevuelveLosPrimerosRegistros()
         {
-            Guardar("CLIENTES", new object[] { 1, "Ana" }, new object[] { 2, "Luis" }, new object[] { 3, "Eva" });
+            Guardar(proxy, "CLIENTES", new object[] { 1, "Ana" }, new object[] { 2, "Luis" }, new object[] { 3, "Eva" });
             object parametros = new object[] { "x" };
 
             object registros = proxy.AS_GetRecords("CLIENTES", 2, out int cuantos, 0, null, ref parametros, ref ownerData);
@@ -55,9 +52,7 @@ namespace KNmEtHEGBD.Tests
 
             Assert.Equal(DBNull.Value, resultado);
             Assert.Equal(0, errores);
-            object parametros = "";
-            proxy.AS_GetRecords("CLIENTES", -1, out int cuantos, 0, "", ref parametros, ref ownerData);
-            Assert.Equal(2, cuantos);
+            Assert.Equal(new object[] { new object[] { 1 }, new object[] { 2 } }, Leer("CLIENTES"));
         }
 
         [Fact]
@@ -78,7 +73,7 @@ namespace KNmEtHEGBD.Tests
         [Fact]
         public void AS_RowRequest_DevuelveElRegistroDeLaMismaClave()
         {
-            Guardar("CLIENTES", new object[] { 1, "Ana" }, new object[] { 2, "Luis" });
+            Guardar(proxy, "CLIENTES", new object[] { 1, "Ana" }, new object[] { 2, "Luis" });
 
             Assert.Equal(new object[] { 2, "Luis" }, proxy.AS_RowRequest("CLIENTES", new object[] { 2 }, 0, ref ownerData));
         }
