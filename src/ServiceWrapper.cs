@@ -4,7 +4,8 @@ using System.Xml;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a sessionful net.tcp channel of contract T to the application server at host valueA, port valueB.
+    /// Opens a sessionful net.tcp channel of contract T to the application server at host valueA, port valueB;
+    /// its factory is released when the channel closes or is aborted.
     /// </summary>
     public class ServiceWrapper<T>
     {
@@ -17,6 +18,7 @@ namespace KactusDiscovery
             binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
             ChannelFactory<T> factory = new ChannelFactory<T>(binding, new EndpointAddress($"net.tcp://{valueA}:{valueB}/{typeof(T).Name}"));
             Channel = factory.CreateChannel();
+            ((IClientChannel)Channel).Closed += (sender, e) => factory.Abort();
         }
     }
 }

@@ -315,24 +315,26 @@ namespace KNmEtHEGBD
 
         /// <summary>
         /// Rebuilds the channel and replays the stored login. This works only after Set_Appserver
-        /// and ProgramLogin have each been called once. A login result of 1 is turned into a
-        /// COMException carrying the server's error text.
+        /// and ProgramLogin have each been called once. A login result of 1, or a login that
+        /// failed to reach the server, is turned into a COMException carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
         /// The endpoint values are stored first so a later reconnect can reuse them. The new
-        /// channel replaces com, and the session starts without a login.
+        /// channel replaces com, the old one is aborted, and the session starts without a login.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (this.com != null)
+                ((IClientChannel)this.com).Abort();
 
             ServiceWrapper<KNmEtHEGBD.ServiceReference.IKNmEtHEGWCF> Wrapper = new ServiceWrapper<KNmEtHEGBD.ServiceReference.IKNmEtHEGWCF>(valueA, valueB);
             this.com = Wrapper.Channel;
