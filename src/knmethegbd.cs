@@ -1,8 +1,6 @@
 using System;
-using Microsoft.Win32;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
 using KactusDiscovery;
 
 
