@@ -121,7 +121,7 @@ namespace KNmEtHEGBD
             object[] pParams;
             // The contract takes an object[]. Any other single value, such as a string, is wrapped
             // as its only element.
-            if ((Params is object[] && !(Params is System.DBNull)))
+            if (Params is object[])
                 pParams = (object[])Params;
             else
             {
@@ -334,8 +334,7 @@ namespace KNmEtHEGBD
             if (this.com != null)
                 ((IClientChannel)this.com).Abort();
 
-            ServiceWrapper<KNmEtHEGBD.ServiceReference.IKNmEtHEGWCF> Wrapper = new ServiceWrapper<KNmEtHEGBD.ServiceReference.IKNmEtHEGWCF>(valueA, valueB);
-            this.com = Wrapper.Channel;
+            this.com = new ServiceWrapper<KNmEtHEGBD.ServiceReference.IKNmEtHEGWCF>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -369,15 +368,14 @@ namespace KNmEtHEGBD
                 // The input is stored before the call so InicializaServer can replay it. It is
                 // stored even if this login fails.
                 g_data_in = p_data_in;
-                int t = 0;
                 // The input must be an object[]. Any other type throws here and is reported as a
                 // COMException.
                 object[] pDATAIN = (object[])p_data_in;
                 object[] pDATAOUT;
 
-                t = com.ProgramLogin((object[])pDATAIN, out pDATAOUT, out p_txtError);
+                int iCodRet = com.ProgramLogin(pDATAIN, out pDATAOUT, out p_txtError);
                 p_data_out = pDATAOUT;
-                return t;
+                return iCodRet;
             }
             catch (FaultException e)
             {
@@ -420,9 +418,7 @@ namespace KNmEtHEGBD
             try
             {
                 Object[] pDatIN;
-                int iCodRet;
-
-                iCodRet = com.Generic(pData, out pDatIN);
+                int iCodRet = com.Generic(pData, out pDatIN);
 
                 pDataOUT = pDatIN;
 
@@ -457,10 +453,7 @@ namespace KNmEtHEGBD
         {
             try
             {
-                DateTime afecha;
-                afecha = com.BuscarFechaServidor();
-                
-                return afecha;
+                return com.BuscarFechaServidor();
 
             }
             catch (FaultException e)
@@ -550,12 +543,7 @@ namespace KNmEtHEGBD
         {
             try
             {
-                Object[] pDATAIN = (object[])pDataIN;
-                int iCodRet;
-
-                iCodRet = com.GenerarRMT(pDATAIN);
-                
-                return iCodRet;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (FaultException e)
@@ -582,8 +570,7 @@ namespace KNmEtHEGBD
         {
             try
             {
-                Object[] pDATAIN = (object[])pDataIN;
-                com.AsignaEmpresa(pDATAIN);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (FaultException e)
