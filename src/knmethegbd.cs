@@ -46,7 +46,7 @@ namespace KNmEtHEGBD
         /// This is the user-facing text for a lost or expired session. It replaces the exception's
         /// own message in most timeout and communication handlers.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 
         /// <summary>
@@ -185,14 +185,14 @@ namespace KNmEtHEGBD
             catch (CommunicationException e)
             {
 
-                // Only a communication failure reconnects here. A timeout is reported with Message
-                // and no retry.
+                // Only a communication failure reconnects here. A timeout is reported with
+                // MensajeInactividad and no retry.
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, pData);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -218,7 +218,7 @@ namespace KNmEtHEGBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -245,7 +245,7 @@ namespace KNmEtHEGBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -272,7 +272,7 @@ namespace KNmEtHEGBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -302,7 +302,7 @@ namespace KNmEtHEGBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -417,10 +417,10 @@ namespace KNmEtHEGBD
 
             try
             {
-                Object[] pDatIN;
-                int iCodRet = com.Generic(pData, out pDatIN);
+                Object[] pDatOUT;
+                int iCodRet = com.Generic(pData, out pDatOUT);
 
-                pDataOUT = pDatIN;
+                pDataOUT = pDatOUT;
 
                 return iCodRet;
 
@@ -432,13 +432,13 @@ namespace KNmEtHEGBD
             catch (CommunicationException e)
             {
                 // Generic never reconnects. A communication failure or a timeout surfaces as
-                // Message for the client to handle by logging in again.
-                throw new COMException(e.GetType().FullName + Message);
+                // MensajeInactividad for the client to handle by logging in again.
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
 
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -464,11 +464,11 @@ namespace KNmEtHEGBD
             {
                 // The methods from here on never reconnect. They put two spaces between the
                 // exception type name and the text.
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -489,12 +489,12 @@ namespace KNmEtHEGBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -507,15 +507,15 @@ namespace KNmEtHEGBD
         {
             try
             {
-                Object[] pDatIN;
+                Object[] pDatOUT;
                 
                 // The program list must arrive as an object[]. Otherwise the cast throws and is
                 // reported as a COMException.
                 Object[] pDATAIN = (object[])pArrPrograma;
 
-                com.BuscarPathProgramaArreglo(pDATAIN, pStParams, pStTipUsua, pStCodUsua, out pDatIN);
+                com.BuscarPathProgramaArreglo(pDATAIN, pStParams, pStTipUsua, pStCodUsua, out pDatOUT);
 
-                pDataOUT = pDatIN;
+                pDataOUT = pDatOUT;
 
             }
             catch (FaultException e)
@@ -524,12 +524,12 @@ namespace KNmEtHEGBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -552,11 +552,11 @@ namespace KNmEtHEGBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -579,11 +579,11 @@ namespace KNmEtHEGBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
