@@ -5,7 +5,7 @@ using Xunit;
 namespace KNmEtHEGBD.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: faults, argument and result conversions, and the lost session.
+    /// The rules the operations rest on: faults, argument and result conversions, and the lost session.
     /// </summary>
     public class ReglasTests : PruebaConServidor
     {

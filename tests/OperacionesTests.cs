@@ -6,9 +6,9 @@ using Xunit;
 namespace KNmEtHEGBD.Tests
 {
     /// <summary>
-    /// One test for each job of KNmEtHEG, through Set_Appserver and ProgramLogin to the stand-in server.
+    /// One test for each operation of KNmEtHEG, through Set_Appserver and ProgramLogin to the stand-in server.
     /// </summary>
-    public class TrabajosTests : PruebaConServidor
+    public class OperacionesTests : PruebaConServidor
     {
         [Fact]
         public void ProgramLogin_DevuelveElUsuarioYLaSesion()
